@@ -73,7 +73,7 @@ namespace LL.EnterpriseArchitect.eaCommand
               stack.Push(dir);
             else
             {
-              int idx = dir.LastIndexOf("\\");
+              int idx = dir.LastIndexOf(Path.DirectorySeparatorChar);
               string shortName = dir.Substring(idx + 1);
               if (_excludeDirectoryList.Contains(dir) == false &&
                   _excludeDirectoryList.Contains(shortName) == false)

@@ -117,6 +117,20 @@ namespace LL.EnterpriseArchitect.eaCommand.Tests
     }
 
     [Fact]
+    public void RecursiveImportFiltersAndExcludesByShortNames()
+    {
+      MakeFile("in/A.cs");
+      MakeFile("in/notes.txt");
+      MakeFile("in/sub/C.cs");
+      MakeFile("in/sub/Skip.cs");
+      MakeFile("in/.svn/D.cs");
+      Run("-p", PathOf("Test.eap"), "-dr", PathOf("in"), "-server", "-re", "\\.cs$", "-ef", "Skip.cs", "-ed", ".svn",
+        "-t", PathOf("report"), "-pn", "Pkg");
+
+      Assert.Equal(new[] { "A", "C" }, ElementNames(PackageIn("Test.eap", "Pkg")));
+    }
+
+    [Fact]
     public void PackageStructureIsWrittenToRegistry()
     {
       string output = Run("-p", PathOf("Test.eap"), "-f", MakeFile("A.cs"), "-t", PathOf("report"), "-ppn");

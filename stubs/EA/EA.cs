@@ -179,7 +179,6 @@ namespace EA
     public bool OpenFile(string filePath)
     {
       _file = filePath;
-      Models = new Collection(n => new Package(this, n, 0));
       LoadPackages(XDocument.Load(filePath).Root, Models);
       return true;
     }

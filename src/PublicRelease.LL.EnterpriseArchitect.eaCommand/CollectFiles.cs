@@ -93,8 +93,7 @@ namespace LL.EnterpriseArchitect.eaCommand
       if (_regularExpression.Length == 0)
         return fileList;
 
-      int i = fileList.Count - 1;
-      for (int idx = i; idx > -1; idx--)
+      for (int idx = fileList.Count - 1; idx > -1; idx--)
       {
         string filepath = fileList[idx];
         string filename = Path.GetFileName(filepath);
